@@ -9,10 +9,7 @@ using MileLio.Entities;
 using MileLio.Commons.Utils;
 using MileLio.Entities.Promos;
 using MileLio.Common.BL.Configuracion;
-using MileLio.Entities.Utils;
 using System.Data.SqlClient;
-using MileLio.Entities.Caja;
-using MileLio.Common.BL.Stockes;
 
 
 namespace MileLio.Server.BL

@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using MileLio.Commons.Exceptions;
+using MileLio.Entities;
+using Xunit;
+
+namespace MileLio.Server.BL.Tests
+{
+    public class CategoriasWebTests : BaseDePrueba
+    {
+        public CategoriasWebTests()
+        {
+            Ejecutar("INSERT INTO Producto (ID_Producto, CodigoInterno) VALUES (@p0, @p1), (@p2, @p3)", 1, "P1", 2, "P2");
+            Ejecutar("INSERT INTO ALL_SKU_INFO (ID_SKU, Codigo_Barras) VALUES (@p0, @p1)", 10, "779001");
+        }
+
+        [Fact]
+        public void MassiveImportProductWeb_AltaConValoresPorDefecto()
+        {
+            Facade.MassiveImportProductWeb(new List<CategoriaWebProductoDTO>
+            {
+                new CategoriaWebProductoDTO { CODIGO_INTERNO = "P1", WEB = "tienda", VAL_CAT_1 = "Bebidas", NOMBRE_PRODUCTO = "Agua" },
+                new CategoriaWebProductoDTO { CODIGO_INTERNO = "P2", WEB = "tienda", HABILITADO = false, PRIORIDAD_HOME = 3 },
+            });
+
+            var filas = Leer("SELECT * FROM CATEGORIAS_WEB ORDER BY Id_Producto").Rows;
+            Assert.Equal(2, filas.Count);
+            Assert.Equal(new object[] { "Bebidas", "", true, 0L, 0L, 0L, "Agua" }, new[] { "VAL_CAT_1", "VAL_CAT_10", "HABILITADO", "PRIORIDAD_HOME", "PRIORIDAD_CATEGORIA", "Stock_Seguridad", "NOMBRE_PRODUCTO" }.Select(c => filas[0][c]));
+            Assert.Equal(false, filas[1]["HABILITADO"]);
+            Assert.Equal(3L, filas[1]["PRIORIDAD_HOME"]);
+            Assert.Equal(1L, Leer("SELECT COUNT(*) FROM CATEGORIAS_WEB WHERE typeof(HABILITADO) = 'integer' AND HABILITADO = 1").Rows[0][0]);
+        }
+
+        [Fact]
+        public void MassiveImportProductWeb_FilaExistente_NuloConservaVacioPisaNombreEnBlancoConserva()
+        {
+            Ejecutar("INSERT INTO CATEGORIAS_WEB (Id_Producto, WEB, VAL_CAT_1, VAL_CAT_2, HABILITADO, PRIORIDAD_HOME, PRIORIDAD_CATEGORIA, Stock_Seguridad, NOMBRE_PRODUCTO, CodeECommerce) VALUES (1, 'tienda', 'A', 'B', 1, 5, 6, 7, 'Viejo', 'C1')");
+
+            Facade.MassiveImportProductWeb(new List<CategoriaWebProductoDTO>
+            {
+                new CategoriaWebProductoDTO { CODIGO_INTERNO = "P1", WEB = "tienda", VAL_CAT_2 = "", HABILITADO = false, STOCK_SEGURIDAD = 9, NOMBRE_PRODUCTO = " ", CODEECOMMERCE = "C2" },
+            });
+
+            var fila = Leer("SELECT * FROM CATEGORIAS_WEB").Rows.Cast<System.Data.DataRow>().Single();
+            Assert.Equal(new object[] { "A", "", false, 5L, 6L, 9L, "Viejo", "C2" }, new[] { "VAL_CAT_1", "VAL_CAT_2", "HABILITADO", "PRIORIDAD_HOME", "PRIORIDAD_CATEGORIA", "Stock_Seguridad", "NOMBRE_PRODUCTO", "CodeECommerce" }.Select(c => fila[c]));
+        }
+
+        [Fact]
+        public void MassiveImportProductWeb_DosEntradasDelMismoProductoYWebSeUnen()
+        {
+            Facade.MassiveImportProductWeb(new List<CategoriaWebProductoDTO>
+            {
+                new CategoriaWebProductoDTO { CODIGO_INTERNO = "P2", WEB = "tienda", VAL_CAT_1 = "X", VAL_CAT_2 = "Z" },
+                new CategoriaWebProductoDTO { CODIGO_INTERNO = "P2", WEB = "tienda", VAL_CAT_2 = "Y" },
+            });
+
+            var fila = Leer("SELECT * FROM CATEGORIAS_WEB").Rows.Cast<System.Data.DataRow>().Single();
+            Assert.Equal("X", fila["VAL_CAT_1"]);
+            Assert.Equal("Y", fila["VAL_CAT_2"]);
+        }
+
+        [Fact]
+        public void MassiveImport_CodigoDesconocidoRechazaTodaLaImportacion()
+        {
+            var ex = Assert.Throws<BusinessException>(() => Facade.MassiveImportProductWeb(new List<CategoriaWebProductoDTO>
+            {
+                new CategoriaWebProductoDTO { CODIGO_INTERNO = "P1", WEB = "tienda" },
+                new CategoriaWebProductoDTO { CODIGO_INTERNO = "NO1", WEB = "tienda" },
+                new CategoriaWebProductoDTO { CODIGO_INTERNO = "NO2", WEB = "tienda" },
+            }));
+            Assert.EndsWith(": NO1;NO2", ex.Message);
+            Assert.Throws<BusinessException>(() => Facade.MassiveImportSKUWeb(new List<CategoriaWebSKUDTO>
+            {
+                new CategoriaWebSKUDTO { CODIGO_BARRAS = "779001", WEB = "tienda" },
+                new CategoriaWebSKUDTO { CODIGO_BARRAS = "000", WEB = "tienda" },
+            }));
+
+            Assert.Equal(0L, Leer("SELECT (SELECT COUNT(*) FROM CATEGORIAS_WEB) + (SELECT COUNT(*) FROM CATEGORIAS_WEB_SKU)").Rows[0][0]);
+        }
+
+        [Fact]
+        public void MassiveImportSKUWeb_AltaYLuegoActualizacion()
+        {
+            Facade.MassiveImportSKUWeb(new List<CategoriaWebSKUDTO> { new CategoriaWebSKUDTO { CODIGO_BARRAS = "779001", WEB = "tienda", VAL_CAT_1 = "Lacteos", PRIORIDAD_SKU_1 = 2 } });
+            Facade.MassiveImportSKUWeb(new List<CategoriaWebSKUDTO> { new CategoriaWebSKUDTO { CODIGO_BARRAS = "779001", WEB = "tienda", STOCK_SEGURIDAD = 4, NOMBRE_SKU = "Yogur" } });
+
+            var fila = Leer("SELECT * FROM CATEGORIAS_WEB_SKU").Rows.Cast<System.Data.DataRow>().Single();
+            Assert.Equal(new object[] { 10L, "Lacteos", true, 2L, 0L, 4L, "Yogur" }, new[] { "Id_SKU", "VAL_CAT_1", "HABILITADO", "PRIORIDAD_SKU_1", "PRIORIDAD_SKU_2", "Stock_Seguridad", "NOMBRE_SKU" }.Select(c => fila[c]));
+        }
+    }
+
+    public class PromocionesTests : BaseDePrueba
+    {
+        [Fact]
+        public void GetPromocionesQueUilizanVariableNegocio_BuscaEnLosTresTextosSinMayusculas()
+        {
+            Ejecutar("INSERT INTO Promocion (Nombre, TextoCondicion, TextoCADA, TextoAccion) VALUES (@p0, @p1, '', ''), (@p2, '', @p3, ''), (@p4, '', '', @p5), (@p6, 'TOTAL', '', '')",
+                "Condicion", "SI $Total_Compra > 100", "Cada", "$TOTAL_COMPRA", "Accion", "descuento de $total_compra", "Otra");
+
+            Assert.Equal(new[] { "Condicion", "Cada", "Accion" }, Facade.GetPromocionesQueUilizanVariableNegocio("$total_Compra"));
+        }
+
+        [Fact]
+        public void ErrorQueNoEsDeNegocio_SeEnvuelveConElOriginal()
+        {
+            var ex = Assert.Throws<Exception>(() => Facade.GetPromocionesQueUilizanVariableNegocio(null));
+            Assert.IsType<NullReferenceException>(ex.InnerException);
+        }
+    }
+
+    public class ConciliacionTests : BaseDePrueba
+    {
+        [Fact]
+        public void EliminarArchivoConciliacion_BorraSoloLasEntradasDelArchivo()
+        {
+            Ejecutar("INSERT INTO Conciliacion_Tarjetas (ID_Conciliacion, Archivo) VALUES (1, @p0), (2, @p0), (3, @p1)", "/in/a.csv", "/in/b.csv");
+
+            Assert.Equal(2, Facade.EliminarArchivoConciliacion("/in/a.csv"));
+            Assert.Equal(0, Facade.EliminarArchivoConciliacion("/in/otro.csv"));
+            Assert.Equal("/in/b.csv", Leer("SELECT Archivo FROM Conciliacion_Tarjetas").Rows.Cast<System.Data.DataRow>().Single()[0]);
+        }
+    }
+
+    public class SucursalesTests : BaseDePrueba
+    {
+        public SucursalesTests()
+        {
+            Ejecutar("INSERT INTO Sucursal (ID_Sucursal, Nombre) VALUES (1, 'Centro'), (2, 'Norte')");
+        }
+
+        private void Propiedad(long sucursal, string clave, string valor)
+        {
+            Ejecutar("INSERT INTO Propiedades_Sucursal (ID_SUCURSAL, Clave, Valor, EDITABLE_USUARIO) VALUES (@p0, @p1, @p2, 0)", sucursal, clave, valor);
+        }
+
+        [Fact]
+        public void GetCurrentSincroControlStatus_RequestSeMuestraComoSolicitada()
+        {
+            Propiedad(1, "PROPIEDAD_SUCURSAL_VALIDATION", "REQUEST");
+            Propiedad(2, "PROPIEDAD_SUCURSAL_VALIDATION", "OK 2026-12-01");
+            Propiedad(2, "PROPIEDAD_SUCURSAL_ESPACIO", "10 GB");
+
+            var estados = Facade.GetCurrentSincroControlStatus();
+
+            Assert.Equal(new Dictionary<string, string> { { "Centro", "Validación Solicitada" }, { "Norte", "OK 2026-12-01" } }, estados);
+        }
+
+        [Fact]
+        public void GetCurrentSpaceData_DevuelveElValorDeCadaSucursal()
+        {
+            Propiedad(1, "PROPIEDAD_SUCURSAL_ESPACIO", "12 GB");
+            Propiedad(2, "PROPIEDAD_SUCURSAL_ESPACIO", "3 GB");
+            Propiedad(2, "PROPIEDAD_SUCURSAL_VALIDATION", "REQUEST");
+
+            Assert.Equal(new Dictionary<string, string> { { "Centro", "12 GB" }, { "Norte", "3 GB" } }, Facade.GetCurrentSpaceData());
+        }
+    }
+}
