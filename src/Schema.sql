@@ -78,3 +78,42 @@ CREATE TABLE Conciliacion_Tarjetas (
     Archivo varchar(260) NOT NULL
 )
 GO
+CREATE TABLE Config_Alertas_Sync (
+    subscriber_server varchar(128) NOT NULL,
+    db_name varchar(128) NOT NULL,
+    Horario_Completo_Apertura time NULL,
+    Horario_Completo_Cierre time NULL,
+    Horario_Parcial_Apertura time NULL,
+    Horario_Parcial_Cierre time NULL,
+    Tipo_Horario_Domingo int NOT NULL,
+    Tipo_Horario_Lunes int NOT NULL,
+    Tipo_Horario_Martes int NOT NULL,
+    Tipo_Horario_Miercoles int NOT NULL,
+    Tipo_Horario_Jueves int NOT NULL,
+    Tipo_Horario_Viernes int NOT NULL,
+    Tipo_Horario_Sabado int NOT NULL,
+    Tiempo_Sin_Sincronizar_Envio_Alerta int NULL,
+    Ultimo_Aviso datetime NULL,
+    CONSTRAINT PK_Config_Alertas_Sync PRIMARY KEY (subscriber_server, db_name)
+)
+GO
+-- 1 when the branch is open now: today's schedule type is 1 (full schedule) or 2 (partial
+-- schedule), and the current time lies from that schedule's opening up to its closing. Type 0 is
+-- closed all day.
+CREATE FUNCTION dbo.Get_Sucursal_Abierta_AHORA(@Horario_Completo_Apertura time, @Horario_Completo_Cierre time, @Horario_Parcial_Apertura time, @Horario_Parcial_Cierre time, @Tipo_Horario_Domingo int, @Tipo_Horario_Lunes int, @Tipo_Horario_Martes int, @Tipo_Horario_Miercoles int, @Tipo_Horario_Jueves int, @Tipo_Horario_Viernes int, @Tipo_Horario_Sabado int)
+RETURNS int
+AS
+BEGIN
+    RETURN CASE CASE (DATEPART(weekday, GETDATE()) + @@DATEFIRST) % 7
+            WHEN 1 THEN @Tipo_Horario_Domingo
+            WHEN 2 THEN @Tipo_Horario_Lunes
+            WHEN 3 THEN @Tipo_Horario_Martes
+            WHEN 4 THEN @Tipo_Horario_Miercoles
+            WHEN 5 THEN @Tipo_Horario_Jueves
+            WHEN 6 THEN @Tipo_Horario_Viernes
+            WHEN 0 THEN @Tipo_Horario_Sabado END
+        WHEN 1 THEN CASE WHEN CAST(GETDATE() AS time) BETWEEN @Horario_Completo_Apertura AND @Horario_Completo_Cierre THEN 1 ELSE 0 END
+        WHEN 2 THEN CASE WHEN CAST(GETDATE() AS time) BETWEEN @Horario_Parcial_Apertura AND @Horario_Parcial_Cierre THEN 1 ELSE 0 END
+        ELSE 0 END
+END
+GO

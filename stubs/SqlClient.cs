@@ -59,7 +59,7 @@ namespace System.Data.SqlClient
                 {
                     command.CommandText = "SELECT " + cuerpo;
                     for (int i = 0; i < nombres.Length; i++)
-                        command.Parameters.AddWithValue(nombres[i], args[i]);
+                        command.Parameters.AddWithValue(nombres[i], args[i] ?? DBNull.Value);
                     return command.ExecuteScalar();
                 }
             });
@@ -93,7 +93,7 @@ namespace System.Data.SqlClient
             new[] { @"@@DATEFIRST\b", "7" },
         };
         private static readonly Regex SiExiste = new Regex(@"^\s*IF\s*EXISTS\s*(\(.*?\))(.*?)\bELSE\b(.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-        private static readonly Regex Funcion = new Regex(@"^\s*CREATE\s+FUNCTION\s+(\w+)\s*\((.*?)\)\s*RETURNS\s+\w+\s+AS\s+BEGIN\s+RETURN\s+(.*)\bEND\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private static readonly Regex Funcion = new Regex(@"\bCREATE\s+FUNCTION\s+(\w+)\s*\((.*?)\)\s*RETURNS\s+\w+\s+AS\s+BEGIN\s+RETURN\s+(.*)\bEND\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
         public SqlCommand() { }
 

@@ -155,5 +155,59 @@ namespace MileLio.Server.BL.Tests
 
             Assert.Equal(new Dictionary<string, string> { { "Centro", "12 GB" }, { "Norte", "3 GB" } }, Facade.GetCurrentSpaceData());
         }
+
+        [Fact]
+        public void SendSincroControlRequest_InsertaYLuegoActualizaLaFilaDeLaSucursal()
+        {
+            Assert.Equal("Validación Solicitada", Facade.SendSincroControlRequest("Centro"));
+            Ejecutar("UPDATE Propiedades_Sucursal SET Valor = 'OK' WHERE ID_SUCURSAL = 1");
+            Assert.Equal("Validación Solicitada", Facade.SendSincroControlRequest("Centro"));
+
+            Assert.Equal(1L, Leer("SELECT COUNT(*) FROM Propiedades_Sucursal WHERE ID_SUCURSAL = 1 AND ID_POS IS NULL").Rows[0][0]);
+            Assert.Equal(new Dictionary<string, string> { { "Centro", "Validación Solicitada" } }, Facade.GetCurrentSincroControlStatus());
+            Assert.Equal("ERROR", Facade.SendSincroControlRequest("Sin Sucursal"));
+        }
+    }
+
+    public class SincronizacionTests : BaseDePrueba
+    {
+        private readonly DateTime ahora = DateTime.Now;
+
+        private void Suscripcion(string servidor, int tipo, DateTime ultimaSync)
+        {
+            Ejecutar("INSERT INTO sysmergesubscriptions (pubid, subscriber_server, db_name, description, subscriber_type, SchemaVersion, last_sync_summary, last_sync_date) VALUES ('P1', @p0, 'base', '', @p1, 3, 'ok', @p2)", servidor, tipo, ultimaSync);
+        }
+
+        // The full schedule covers the whole day and the partial one a single second at midnight.
+        private void Horario(string servidor, int tipoHoy, int tipoOtrosDias)
+        {
+            var tipos = Enumerable.Range(0, 7).Select(dia => (object)(dia == (int)ahora.DayOfWeek ? tipoHoy : tipoOtrosDias));
+            Ejecutar("INSERT INTO Config_Alertas_Sync (subscriber_server, db_name, Horario_Completo_Apertura, Horario_Completo_Cierre, Horario_Parcial_Apertura, Horario_Parcial_Cierre, Tipo_Horario_Domingo, Tipo_Horario_Lunes, Tipo_Horario_Martes, Tipo_Horario_Miercoles, Tipo_Horario_Jueves, Tipo_Horario_Viernes, Tipo_Horario_Sabado) VALUES (@p0, 'base', '00:00:00', '23:59:59', '00:00:00', '00:00:01', @p1, @p2, @p3, @p4, @p5, @p6, @p7)",
+                new object[] { servidor }.Concat(tipos).ToArray());
+        }
+
+        [Fact]
+        public void GetAlertasSincronizacion_SuscripcionesLocalesDeLosUltimos30Dias()
+        {
+            Ejecutar("INSERT INTO sysmergepublications (pubid, name) VALUES ('P1', 'Publicacion')");
+            Suscripcion("abierta", 2, ahora.AddMinutes(-90));
+            Suscripcion("cerrada", 2, ahora.AddHours(-5));
+            Suscripcion("parcial", 2, ahora.AddHours(-5));
+            Suscripcion("sinconfig", 2, ahora.AddDays(-2));
+            Suscripcion("vieja", 2, ahora.AddDays(-40));
+            Suscripcion("remota", 1, ahora.AddMinutes(-5));
+            Horario("abierta", 1, 0);
+            Horario("cerrada", 0, 1);
+            Horario("parcial", 2, 1);
+
+            var filas = Facade.GetAlertasSincronizacion().Rows.Cast<System.Data.DataRow>().ToDictionary(r => (string)r["subscriber_server"]);
+
+            Assert.Equal(new[] { "abierta", "cerrada", "parcial", "sinconfig" }, filas.Keys.OrderBy(k => k));
+            Assert.Equal("Publicacion", filas["abierta"]["name"]);
+            Assert.InRange((long)filas["abierta"]["Minutos_Sin_Sync"], 90, 91);
+            Assert.Equal(ahora.Minute < 30 ? 2L : 1L, filas["abierta"]["Horas_Sin_Sync"]);
+            Assert.Equal(new[] { "Abierta Ahora", "Cerrada Ahora", "Cerrada Ahora", "Cerrada Ahora" }, new[] { "abierta", "cerrada", "parcial", "sinconfig" }.Select(s => filas[s]["Sucursal_Abierta_Ahora"]));
+            Assert.Equal(DBNull.Value, filas["sinconfig"]["Horario_Completo_Apertura"]);
+        }
     }
 }
