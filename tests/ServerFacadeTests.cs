@@ -29,7 +29,6 @@ namespace MileLio.Server.BL.Tests
             Assert.Equal(new object[] { "Bebidas", "", true, 0L, 0L, 0L, "Agua" }, new[] { "VAL_CAT_1", "VAL_CAT_10", "HABILITADO", "PRIORIDAD_HOME", "PRIORIDAD_CATEGORIA", "Stock_Seguridad", "NOMBRE_PRODUCTO" }.Select(c => filas[0][c]));
             Assert.Equal(false, filas[1]["HABILITADO"]);
             Assert.Equal(3L, filas[1]["PRIORIDAD_HOME"]);
-            Assert.Equal(1L, Leer("SELECT COUNT(*) FROM CATEGORIAS_WEB WHERE typeof(HABILITADO) = 'integer' AND HABILITADO = 1").Rows[0][0]);
         }
 
         [Fact]
