@@ -61,6 +61,8 @@ namespace MileLio.Server.BL
         {
             try
             {
+                // An empty list has nothing to import, and would leave the IN lists below empty.
+                if (!products.Any()) return;
                 using (var context = CreateNewContext())
                 {
                     // Codes are de-duplicated so the lookup and the missing-code check each see a
@@ -80,7 +82,8 @@ namespace MileLio.Server.BL
                         connection.Open();
                         var catProductosTbl = new DataTable();
                         var idsProd = string.Join(",", codsProductoDic.Values);
-                        // A null WEB becomes "" so that it can be sent as a parameter value.
+                        // A null WEB becomes "" so that it can be sent as a parameter value. The
+                        // lookup and the new rows below use "" for it too.
                         var websList = products.Select(p => p.WEB ?? "").Distinct().ToList();
                         // There is one parameter per distinct web (@web0, @web1, ...), and each is
                         // bound in the loop below.
@@ -100,7 +103,7 @@ namespace MileLio.Server.BL
                                 // Duplicate entries in the input for the same product and web hit
                                 // the row added or updated earlier. Later entries then overlay it
                                 // field by field, so the last non-null value wins.
-                                var row = catProductosTbl.Rows.Find(new object[] { codsProductoDic[prod.CODIGO_INTERNO], prod.WEB });
+                                var row = catProductosTbl.Rows.Find(new object[] { codsProductoDic[prod.CODIGO_INTERNO], prod.WEB ?? "" });
                                 if (row != null)
                                 {
                                     // A null field keeps the stored value. An empty string is not
@@ -131,7 +134,7 @@ namespace MileLio.Server.BL
                                     // and become UPDATEs.
                                     var newRow = catProductosTbl.NewRow();
                                     newRow["Id_Producto"] = codsProductoDic[prod.CODIGO_INTERNO];
-                                    newRow["WEB"] = prod.WEB;
+                                    newRow["WEB"] = prod.WEB ?? "";
                                     newRow["VAL_CAT_1"] = prod.VAL_CAT_1 ?? "";
                                     newRow["VAL_CAT_2"] = prod.VAL_CAT_2 ?? "";
                                     newRow["VAL_CAT_3"] = prod.VAL_CAT_3 ?? "";
@@ -182,6 +185,7 @@ namespace MileLio.Server.BL
         {
             try
             {
+                if (!skus.Any()) return;
                 using (var context = CreateNewContext())
                 {
                     var codsProductos = skus.Select(x => x.CODIGO_BARRAS).Distinct().ToList();
@@ -214,7 +218,7 @@ namespace MileLio.Server.BL
                             {
                                 // Repeated barcode and web pairs in the input merge into the same
                                 // row, and the later entry wins on the fields it supplies.
-                                var row = catProductosTbl.Rows.Find(new object[] { codsProductoDic[sku.CODIGO_BARRAS], sku.WEB });
+                                var row = catProductosTbl.Rows.Find(new object[] { codsProductoDic[sku.CODIGO_BARRAS], sku.WEB ?? "" });
                                 if (row != null)
                                 {
                                     // Null keeps the stored value, but an empty string overwrites
@@ -241,7 +245,7 @@ namespace MileLio.Server.BL
                                 {
                                     var newRow = catProductosTbl.NewRow();
                                     newRow["Id_SKU"] = codsProductoDic[sku.CODIGO_BARRAS];
-                                    newRow["WEB"] = sku.WEB;
+                                    newRow["WEB"] = sku.WEB ?? "";
                                     newRow["VAL_CAT_1"] = sku.VAL_CAT_1 ?? "";
                                     newRow["VAL_CAT_2"] = sku.VAL_CAT_2 ?? "";
                                     newRow["VAL_CAT_3"] = sku.VAL_CAT_3 ?? "";

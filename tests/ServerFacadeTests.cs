@@ -40,8 +40,12 @@ namespace MileLio.Server.BL.Tests
             {
                 new CategoriaWebProductoDTO { CODIGO_INTERNO = "P1", WEB = "tienda", VAL_CAT_2 = "", HABILITADO = false, STOCK_SEGURIDAD = 9, NOMBRE_PRODUCTO = " ", CODEECOMMERCE = "C2" },
             });
+            // A null WEB is the same web as the stored empty one.
+            Ejecutar("INSERT INTO CATEGORIAS_WEB (Id_Producto, WEB, VAL_CAT_1, HABILITADO, PRIORIDAD_HOME, PRIORIDAD_CATEGORIA, Stock_Seguridad) VALUES (2, '', 'A', 1, 0, 0, 0)");
+            Facade.MassiveImportProductWeb(new List<CategoriaWebProductoDTO> { new CategoriaWebProductoDTO { CODIGO_INTERNO = "P2", VAL_CAT_1 = "N" } });
+            Assert.Equal("N", Leer("SELECT VAL_CAT_1 FROM CATEGORIAS_WEB WHERE Id_Producto = 2").Rows.Cast<System.Data.DataRow>().Single()[0]);
 
-            var fila = Leer("SELECT * FROM CATEGORIAS_WEB").Rows.Cast<System.Data.DataRow>().Single();
+            var fila = Leer("SELECT * FROM CATEGORIAS_WEB WHERE Id_Producto = 1").Rows.Cast<System.Data.DataRow>().Single();
             Assert.Equal(new object[] { "A", "", false, 5L, 6L, 9L, "Viejo", "C2" }, new[] { "VAL_CAT_1", "VAL_CAT_2", "HABILITADO", "PRIORIDAD_HOME", "PRIORIDAD_CATEGORIA", "Stock_Seguridad", "NOMBRE_PRODUCTO", "CodeECommerce" }.Select(c => fila[c]));
         }
 
@@ -86,6 +90,10 @@ namespace MileLio.Server.BL.Tests
 
             var fila = Leer("SELECT * FROM CATEGORIAS_WEB_SKU").Rows.Cast<System.Data.DataRow>().Single();
             Assert.Equal(new object[] { 10L, "Lacteos", true, 2L, 0L, 4L, "Yogur" }, new[] { "Id_SKU", "VAL_CAT_1", "HABILITADO", "PRIORIDAD_SKU_1", "PRIORIDAD_SKU_2", "Stock_Seguridad", "NOMBRE_SKU" }.Select(c => fila[c]));
+
+            // Entries with no WEB are stored, and found again, under the empty web.
+            Facade.MassiveImportSKUWeb(new List<CategoriaWebSKUDTO> { new CategoriaWebSKUDTO { CODIGO_BARRAS = "779001", VAL_CAT_1 = "A" }, new CategoriaWebSKUDTO { CODIGO_BARRAS = "779001", VAL_CAT_2 = "B" } });
+            Assert.Equal(new object[] { "A", "B" }, Leer("SELECT VAL_CAT_1, VAL_CAT_2 FROM CATEGORIAS_WEB_SKU WHERE WEB = ''").Rows.Cast<System.Data.DataRow>().Single().ItemArray);
         }
     }
 
