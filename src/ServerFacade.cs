@@ -319,13 +319,13 @@ namespace MileLio.Server.BL
                 {
                     // In SQL Server, getdate() - N subtracts N days. With 30, only subscriptions
                     // synced within the last 30 days are returned.
-                    var HorasFiltroNoSync = 30;
+                    var DiasFiltroNoSync = 30;
 
                     // The left joins keep subscriptions that have no alert configuration row. In
                     // that case the schedule columns come back NULL.
                     var query = @"select s.subscriber_server, s.db_name, s.description , sysmergepublications.name , SchemaVersion , Last_sync_summary ,last_sync_date,  Horario_Completo_Apertura,  Horario_Completo_Cierre	,  Horario_Parcial_Apertura	,  Horario_Parcial_Cierre		,  Tipo_Horario_Domingo		,  Tipo_Horario_Lunes			,  Tipo_Horario_Martes		,  Tipo_Horario_Miercoles		,  Tipo_Horario_Jueves		,  Tipo_Horario_Viernes		,  Tipo_Horario_Sabado		,  Tiempo_Sin_Sincronizar_Envio_Alerta,  Ultimo_Aviso,  DateDiff(minute,last_sync_date,getdate()) Minutos_Sin_Sync,  DateDiff(hour,last_sync_date,getdate())  Horas_Sin_Sync, CASE WHEN dbo.Get_Sucursal_Abierta_AHORA(Horario_Completo_Apertura	,Horario_Completo_Cierre	,  Horario_Parcial_Apertura	,  Horario_Parcial_Cierre		,  Tipo_Horario_Domingo		,  Tipo_Horario_Lunes			,  Tipo_Horario_Martes		,  Tipo_Horario_Miercoles		,  Tipo_Horario_Jueves		,  Tipo_Horario_Viernes		,  Tipo_Horario_Sabado		) =1 THEN 'Abierta Ahora' else 'Cerrada Ahora' end Sucursal_Abierta_Ahora from sysmergesubscriptions  s left outer join sysmergepublications on sysmergepublications.pubid=s.pubid left outer join  Config_Alertas_Sync config on s.subscriber_server= config.subscriber_server and s.db_name=config.db_name " +
                         StringUtils.FormatString(@"where subscriber_type=2 and last_sync_Date > getdate() - {0}"
-                        , HorasFiltroNoSync)
+                        , DiasFiltroNoSync)
                         ;
 
                     return context.ExecuteQuery(query);
