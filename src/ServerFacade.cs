@@ -406,7 +406,6 @@ namespace MileLio.Server.BL
             long ID_sucursal;
             string accion;
             SqlCommand command;
-            int nr;
             try
             {
                 using (var context = CreateNewContext())
@@ -427,7 +426,7 @@ namespace MileLio.Server.BL
                         connection.Open();
                         command.CommandText = accion;
                         command.Parameters.AddWithValue("@id_sucursal", ID_sucursal);
-                        nr = command.ExecuteNonQuery();
+                        command.ExecuteNonQuery();
 
                         // Returns the same text that GetCurrentSincroControlStatus shows for a
                         // REQUEST value.
