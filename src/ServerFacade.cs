@@ -118,10 +118,10 @@ namespace MileLio.Server.BL
                                     row["VAL_CAT_8"] = prod.VAL_CAT_8 ?? row["VAL_CAT_8"];
                                     row["VAL_CAT_9"] = prod.VAL_CAT_9 ?? row["VAL_CAT_9"];
                                     row["VAL_CAT_10"] = prod.VAL_CAT_10 ?? row["VAL_CAT_10"];
-                                    row["HABILITADO"] = prod.HABILITADO.HasValue ? prod.HABILITADO.GetValueOrDefault() : row["HABILITADO"];
-                                    row["PRIORIDAD_HOME"] = prod.PRIORIDAD_HOME.HasValue ? prod.PRIORIDAD_HOME.GetValueOrDefault() : row["PRIORIDAD_HOME"];
-                                    row["PRIORIDAD_CATEGORIA"] = prod.PRIORIDAD_CATEGORIA.HasValue ? prod.PRIORIDAD_CATEGORIA.GetValueOrDefault() : row["PRIORIDAD_CATEGORIA"];
-                                    row["Stock_Seguridad"] = prod.STOCK_SEGURIDAD.HasValue ? prod.STOCK_SEGURIDAD.GetValueOrDefault() : row["Stock_Seguridad"];
+                                    row["HABILITADO"] = prod.HABILITADO ?? row["HABILITADO"];
+                                    row["PRIORIDAD_HOME"] = prod.PRIORIDAD_HOME ?? row["PRIORIDAD_HOME"];
+                                    row["PRIORIDAD_CATEGORIA"] = prod.PRIORIDAD_CATEGORIA ?? row["PRIORIDAD_CATEGORIA"];
+                                    row["Stock_Seguridad"] = prod.STOCK_SEGURIDAD ?? row["Stock_Seguridad"];
                                     // Text names use a whitespace test rather than null, so a
                                     // blank name never replaces the stored one.
                                     row["NOMBRE_PRODUCTO"] = prod.NOMBRE_PRODUCTO.IsNullOrWhiteSpace() ? row["NOMBRE_PRODUCTO"] : prod.NOMBRE_PRODUCTO;
@@ -233,10 +233,10 @@ namespace MileLio.Server.BL
                                     row["VAL_CAT_8"] = sku.VAL_CAT_8 ?? row["VAL_CAT_8"];
                                     row["VAL_CAT_9"] = sku.VAL_CAT_9 ?? row["VAL_CAT_9"];
                                     row["VAL_CAT_10"] = sku.VAL_CAT_10 ?? row["VAL_CAT_10"];
-                                    row["HABILITADO"] = sku.HABILITADO.HasValue ? sku.HABILITADO.GetValueOrDefault() : row["HABILITADO"];
-                                    row["PRIORIDAD_SKU_1"] = sku.PRIORIDAD_SKU_1.HasValue ? sku.PRIORIDAD_SKU_1.GetValueOrDefault() : row["PRIORIDAD_SKU_1"];
-                                    row["PRIORIDAD_SKU_2"] = sku.PRIORIDAD_SKU_2.HasValue ? sku.PRIORIDAD_SKU_2.GetValueOrDefault() : row["PRIORIDAD_SKU_2"];
-                                    row["Stock_Seguridad"] = sku.STOCK_SEGURIDAD.HasValue ? sku.STOCK_SEGURIDAD.GetValueOrDefault() : row["Stock_Seguridad"];
+                                    row["HABILITADO"] = sku.HABILITADO ?? row["HABILITADO"];
+                                    row["PRIORIDAD_SKU_1"] = sku.PRIORIDAD_SKU_1 ?? row["PRIORIDAD_SKU_1"];
+                                    row["PRIORIDAD_SKU_2"] = sku.PRIORIDAD_SKU_2 ?? row["PRIORIDAD_SKU_2"];
+                                    row["Stock_Seguridad"] = sku.STOCK_SEGURIDAD ?? row["Stock_Seguridad"];
                                     // A blank variant name or code never replaces the stored one.
                                     row["NOMBRE_SKU"] = sku.NOMBRE_SKU.IsNullOrWhiteSpace() ? row["NOMBRE_SKU"] : sku.NOMBRE_SKU;
                                     row["CodeECommerce_Variante"] = sku.CODEECOMMERCE_VARIANTE.IsNullOrWhiteSpace() ? row["CodeECommerce_Variante"] : sku.CODEECOMMERCE_VARIANTE;
